@@ -8,7 +8,7 @@ using Alleza.Net.VideoCapture;
 namespace VideoCapExample
 {
     /// <summary>
-    /// Places a VideoCap on a form, lists its devices, captures to the file given and grabs a picture.
+    /// Places a VideoCap on a form, lists its devices, captures to the file given while it is open and grabs a picture.
     /// </summary>
     static class Program
     {
@@ -53,26 +53,33 @@ namespace VideoCapExample
                 Console.WriteLine("Frame size " + j + ": " + videoCap.GetVideoFormatSize(j));
             }
 
-            // start capture device and save as video file
-            videoCap.StartCapture(strFilePath);
-            Console.WriteLine("StartCapture: " + strFilePath);
-
-            // Grab current capture device display view and save to local jpeg file.
-            Bitmap picCap = videoCap.GetCurBitmap();
-            if (picCap != null)
+            // capture once the form and the control's window exist, until the form closes
+            form.Shown += delegate
             {
-                string imgFileName = Path.ChangeExtension(strFilePath, ".jpeg");
-                picCap.Save(imgFileName, ImageFormat.Jpeg);
-                Console.WriteLine("Picture saved: " + imgFileName);
-            }
-            else
-            {
-                Console.WriteLine("No picture came from the capture device.");
-            }
+                // start capture device and save as video file
+                videoCap.StartCapture(strFilePath);
+                Console.WriteLine("StartCapture: " + strFilePath);
 
-            // stop capture
-            videoCap.StopCapture();
-            Console.WriteLine("StopCapture");
+                // Grab current capture device display view and save to local jpeg file.
+                Bitmap picCap = videoCap.GetCurBitmap();
+                if (picCap != null)
+                {
+                    string imgFileName = Path.ChangeExtension(strFilePath, ".jpeg");
+                    picCap.Save(imgFileName, ImageFormat.Jpeg);
+                    Console.WriteLine("Picture saved: " + imgFileName);
+                }
+                else
+                {
+                    Console.WriteLine("No picture came from the capture device.");
+                }
+            };
+
+            form.FormClosing += delegate
+            {
+                // stop capture
+                videoCap.StopCapture();
+                Console.WriteLine("StopCapture");
+            };
 
             Application.Run(form);
         }

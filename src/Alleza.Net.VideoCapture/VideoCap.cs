@@ -589,6 +589,7 @@ namespace Alleza.Net.VideoCapture
                         try
                         {
                             hr = _graphBuilder.Connect(pMux2Input, pACFIn);
+                            DsError.ThrowExceptionForHR(hr);
                         }
                         catch
                         {
@@ -1235,7 +1236,7 @@ namespace Alleza.Net.VideoCapture
             if (m_WantOne)
             {
                 m_WantOne = false;
-                CopyMemory(m_ipBuffer, pBuffer, BufferLen);
+                CopyMemory(m_ipBuffer, pBuffer, Math.Min(BufferLen, Math.Abs(_istride) * _iVideoHeight));
                 m_PictureReady.Set();
             }
             return 0;
@@ -1270,6 +1271,7 @@ namespace Alleza.Net.VideoCapture
 	        }
 	        catch 
 	        {
+		        m_WantOne = false;
 		        Marshal.FreeCoTaskMem( m_ipBuffer );
 		        m_ipBuffer = IntPtr.Zero;
 		        throw;
@@ -1305,7 +1307,12 @@ namespace Alleza.Net.VideoCapture
 	        //	Save the image
             System.Drawing.Bitmap b = new Bitmap(_iVideoWidth, _iVideoHeight, this._istride, PixelFormat.Format24bppRgb, pBuffer);
             b.RotateFlip(RotateFlipType.Rotate180FlipX);
-	        return b;
+            // the copy owns its pixels, so the buffer can be freed
+            Bitmap picture = new Bitmap(b);
+            b.Dispose();
+            Marshal.FreeCoTaskMem(pBuffer);
+            m_ipBuffer = IntPtr.Zero;
+	        return picture;
 	        
         }
         /// <summary>
