@@ -427,7 +427,7 @@ namespace Alleza.Net.VideoCapture
 
             m_PictureReady = new ManualResetEvent(false);
 
-            IPin pSmartTee1Out0 = null;
+            IPin pSmartTee2In = null;
             IPin pSmartTee2Out0 = null;
             sourceFilter = FindFilterByMoniker(VideoDeviceList[_iVideoDeviceTypeIndex].Mon);
             _AudioCapDevice = FindFilterByMoniker(AudioDeviceList[_iAudioDeviceTypeIndex].Mon);
@@ -456,8 +456,8 @@ namespace Alleza.Net.VideoCapture
                 hr = _graphBuilder.AddFilter(_pSmartTee2, "Smart Tee2");
 
                 DsError.ThrowExceptionForHR(hr);
-                pSmartTee1Out0 = DsFindPin.ByDirection(_pSmartTee2, PinDirection.Input, 0);
-                hr = _graphBuilder.Connect(pPin, pSmartTee1Out0);
+                pSmartTee2In = DsFindPin.ByDirection(_pSmartTee2, PinDirection.Input, 0);
+                hr = _graphBuilder.Connect(pPin, pSmartTee2In);
                 // find pin
                 m_pinStill = DsFindPin.ByName(_pSmartTee2, "Preview"); //configure Preview帧捕获时的引脚信息
 
@@ -471,38 +471,37 @@ namespace Alleza.Net.VideoCapture
                 }
                 pPin = null;
             }
-            IPin pMux2Input = null;
-            pMux2Input = DsFindPin.ByDirection(_AudioCapDevice, PinDirection.Output, 0);
-            IPin pMux1Input = null;
-            IPin pFilterIn0 = null;
-            IPin pFilterOut1 = null;
+            IPin pAudioOut = null;
+            pAudioOut = DsFindPin.ByDirection(_AudioCapDevice, PinDirection.Output, 0);
+            IPin pSmartTeeIn = null;
+            IPin pSmartTeeCapture = null;
+            IPin pSmartTeePreview = null;
 
-            pMux1Input = DsFindPin.ByDirection(_pSmartTee, PinDirection.Input, 0);
-            hr = _graphBuilder.Connect(m_pinStill, pMux1Input);
+            pSmartTeeIn = DsFindPin.ByDirection(_pSmartTee, PinDirection.Input, 0);
+            hr = _graphBuilder.Connect(m_pinStill, pSmartTeeIn);
 
-            pFilterIn0 = DsFindPin.ByName(_pSmartTee, "Capture");
-            pFilterOut1 = DsFindPin.ByName(_pSmartTee, "Preview");
+            pSmartTeeCapture = DsFindPin.ByName(_pSmartTee, "Capture");
+            pSmartTeePreview = DsFindPin.ByName(_pSmartTee, "Preview");
             if (this._CaptureType == CaptureType2.Wmv)
             {
                 asfWriter = ConfigAsf(_captureGraphBuilder, _strCapFileName);
 
-                IPin pFilterIn2 = null;
-                IPin pFilterIn3 = null;
-                pFilterIn2 = DsFindPin.ByDirection(this.asfWriter, PinDirection.Input, 0);
-                hr = _graphBuilder.Connect(pMux2Input, pFilterIn2);
-                pFilterIn3 = DsFindPin.ByDirection(this.asfWriter, PinDirection.Input, 1);
-                hr = _graphBuilder.Connect(pSmartTee2Out0, pFilterIn3);
+                IPin pAsfAudioIn = null;
+                IPin pAsfVideoIn = null;
+                pAsfAudioIn = DsFindPin.ByDirection(this.asfWriter, PinDirection.Input, 0);
+                hr = _graphBuilder.Connect(pAudioOut, pAsfAudioIn);
+                pAsfVideoIn = DsFindPin.ByDirection(this.asfWriter, PinDirection.Input, 1);
+                hr = _graphBuilder.Connect(pSmartTee2Out0, pAsfVideoIn);
 
-                if (pFilterIn2 != null)
+                if (pAsfAudioIn != null)
                 {
-                    Marshal.ReleaseComObject(pFilterIn2);
+                    Marshal.ReleaseComObject(pAsfAudioIn);
                 }
-                pFilterIn2 = null;
+                pAsfAudioIn = null;
             }
             IBaseFilter pMux = null;
-            IPin videoIpin = null;
             IPin audioIpin = null;
-            IPin videoOPin = null;
+            IPin videoIpin = null;
             IFileSinkFilter pFileWriter = null;
             if (this._CaptureType == CaptureType2.Avi)
             {
@@ -511,11 +510,11 @@ namespace Alleza.Net.VideoCapture
                     SetConfigParms(_captureGraphBuilder, sourceFilter,
                         this._iAVIVideoFrameRate, this._iAVIVideoWidth, this._iAVIVideoHeight);
                     hr = _captureGraphBuilder.SetOutputFileName(MediaSubType.Avi, _strCapFileName, out pMux, out pFileWriter);
-                    videoOPin = DsFindPin.ByDirection(pMux, PinDirection.Input, 0);//Video input, pin 
-                    hr = _graphBuilder.Connect(pSmartTee2Out0, videoOPin);
+                    videoIpin = DsFindPin.ByDirection(pMux, PinDirection.Input, 0);//Video input, pin 
+                    hr = _graphBuilder.Connect(pSmartTee2Out0, videoIpin);
 
                     audioIpin = DsFindPin.ByDirection(pMux, PinDirection.Input, 1);//Audio input pin
-                    hr = _graphBuilder.Connect(pMux2Input, audioIpin);
+                    hr = _graphBuilder.Connect(pAudioOut, audioIpin);
                 }
                 else
                 {
@@ -529,7 +528,7 @@ namespace Alleza.Net.VideoCapture
                         IPin pVFCIn = null;
                         IPin pVFCOut = null;
                         pVFCIn = DsFindPin.ByDirection(VideoCompressionFilter, PinDirection.Input, 0);
-                        videoOPin = DsFindPin.ByDirection(pMux, PinDirection.Input, 0);
+                        videoIpin = DsFindPin.ByDirection(pMux, PinDirection.Input, 0);
                         bool bHaveCompessionDevice = true;
                         try
                         {
@@ -573,8 +572,8 @@ namespace Alleza.Net.VideoCapture
                     }
                     else
                     {
-                        videoOPin = DsFindPin.ByDirection(pMux, PinDirection.Input, 0);
-                        hr = _graphBuilder.Connect(pSmartTee2Out0, videoOPin);
+                        videoIpin = DsFindPin.ByDirection(pMux, PinDirection.Input, 0);
+                        hr = _graphBuilder.Connect(pSmartTee2Out0, videoIpin);
                     }
                     if (this.UseAudioCompression == true)
                     {
@@ -588,13 +587,13 @@ namespace Alleza.Net.VideoCapture
                         bool bHaveCompessionDevice = true;
                         try
                         {
-                            hr = _graphBuilder.Connect(pMux2Input, pACFIn);
+                            hr = _graphBuilder.Connect(pAudioOut, pACFIn);
                             DsError.ThrowExceptionForHR(hr);
                         }
                         catch
                         {
                             bHaveCompessionDevice = false;
-                            hr = _graphBuilder.Connect(pMux2Input, audioIpin);
+                            hr = _graphBuilder.Connect(pAudioOut, audioIpin);
                         }
                         if (bHaveCompessionDevice == true)
                         {
@@ -616,7 +615,7 @@ namespace Alleza.Net.VideoCapture
                     else
                     {
                         audioIpin = DsFindPin.ByDirection(pMux, PinDirection.Input, 1);
-                        hr = _graphBuilder.Connect(pMux2Input, audioIpin);
+                        hr = _graphBuilder.Connect(pAudioOut, audioIpin);
                     }
                 }
             }
@@ -629,14 +628,14 @@ namespace Alleza.Net.VideoCapture
             hr = _graphBuilder.AddFilter(_grabberFilter, "SampleGrabber");
             IPin pGrabberInput = DsFindPin.ByDirection(_grabberFilter, PinDirection.Input, 0);
             IPin pGrabberOutput = DsFindPin.ByDirection(_grabberFilter, PinDirection.Output, 0);
-            hr = _graphBuilder.Connect(pFilterIn0, pGrabberInput);
+            hr = _graphBuilder.Connect(pSmartTeeCapture, pGrabberInput);
             DsError.ThrowExceptionForHR(hr);
 
             _pRenderer = new VideoRendererDefault() as IBaseFilter;
             hr = _graphBuilder.AddFilter(_pRenderer, "Video Render");
             IPin pRendererInput = null;
             pRendererInput = DsFindPin.ByDirection(_pRenderer, PinDirection.Input, 0);
-            hr = _graphBuilder.Connect(pFilterOut1, pRendererInput);
+            hr = _graphBuilder.Connect(pSmartTeePreview, pRendererInput);
             SetupVideoWindow();
             SaveSizeInfo(_sampGrabber);
 
@@ -658,17 +657,17 @@ namespace Alleza.Net.VideoCapture
             }
             pSmartTee2Out0 = null;
 
-            if (pFilterIn0 != null)
+            if (pSmartTeeCapture != null)
             {
-                Marshal.ReleaseComObject(pFilterIn0);
+                Marshal.ReleaseComObject(pSmartTeeCapture);
             }
-            pFilterIn0 = null;
+            pSmartTeeCapture = null;
 
-            if (pFilterOut1 != null)
+            if (pSmartTeePreview != null)
             {
-                Marshal.ReleaseComObject(pFilterOut1);
+                Marshal.ReleaseComObject(pSmartTeePreview);
             }
-            pFilterOut1 = null;
+            pSmartTeePreview = null;
 
             if (pMux != null)
             {
@@ -682,11 +681,11 @@ namespace Alleza.Net.VideoCapture
             }
             pFileWriter = null;
 
-            if (pMux2Input != null)
+            if (pAudioOut != null)
             {
-                Marshal.ReleaseComObject(pMux2Input);
+                Marshal.ReleaseComObject(pAudioOut);
             }
-            pMux2Input = null;
+            pAudioOut = null;
 
             if (audioIpin != null)
             {
@@ -694,11 +693,11 @@ namespace Alleza.Net.VideoCapture
             }
             audioIpin = null;
 
-            if (videoOPin != null)
+            if (videoIpin != null)
             {
-                Marshal.ReleaseComObject(videoOPin);
+                Marshal.ReleaseComObject(videoIpin);
             }
-            videoOPin = null;
+            videoIpin = null;
         }
         /// <summary>
         /// 샘플 그랩 정보 설정.
