@@ -332,39 +332,39 @@ namespace Alleza.Net.VideoCapture
             this.UseAudioCompression = false;
             
             //Audio Input device
-            DsDevice[] deviceList = DsDevice.GetDevicesOfCat(DirectShowLib.FilterCategory.AudioInputDevice);
-            int iTotalVideoCaptureCount = deviceList.Count();
+            DsDevice[] audioDevices = DsDevice.GetDevicesOfCat(DirectShowLib.FilterCategory.AudioInputDevice);
+            int iTotalAudioCaptureCount = audioDevices.Count();
+            for (int iTmp = 0; iTmp < iTotalAudioCaptureCount; iTmp++)
+            {
+                AudioDeviceList.Add(audioDevices[iTmp]);
+            }
+            DsDevice[] videoDevices = DsDevice.GetDevicesOfCat(DirectShowLib.FilterCategory.VideoInputDevice);
+            int iTotalVideoCaptureCount = videoDevices.Count();
             for (int iTmp = 0; iTmp < iTotalVideoCaptureCount; iTmp++)
             {
-                AudioDeviceList.Add(deviceList[iTmp]);
-            }
-            DsDevice[] deviceList1 = DsDevice.GetDevicesOfCat(DirectShowLib.FilterCategory.VideoInputDevice);
-            int iTotalCaptureCount = deviceList1.Count();
-            for (int iTmp = 0; iTmp < iTotalCaptureCount; iTmp++)
-            {
-                VideoDeviceList.Add(deviceList1[iTmp]);
+                VideoDeviceList.Add(videoDevices[iTmp]);
             }
             // Video Compression
-            DsDevice[] VCompeessonList = DsDevice.GetDevicesOfCat(FilterCategory.VideoCompressorCategory);
-            int iTotalVCompressionDevice = VCompeessonList.Count();
+            DsDevice[] VCompressionList = DsDevice.GetDevicesOfCat(FilterCategory.VideoCompressorCategory);
+            int iTotalVCompressionDevice = VCompressionList.Count();
             for (int iTmp = 0; iTmp < iTotalVCompressionDevice; iTmp++)
             {
-                if (VCompeessonList[iTmp].Name.ToLower() == "microsoft video 1")
+                if (VCompressionList[iTmp].Name.ToLower() == "microsoft video 1")
                 {
                     this.VideoCompression = iTmp;
                 }
-                this.VideoCompressionList.Add(VCompeessonList[iTmp]);
+                this.VideoCompressionList.Add(VCompressionList[iTmp]);
             }
             // Audio Compression
-            DsDevice[] ACompeessonList = DsDevice.GetDevicesOfCat(FilterCategory.AudioCompressorCategory);
-            int iTotalACompressionDevice = ACompeessonList.Count();
+            DsDevice[] ACompressionList = DsDevice.GetDevicesOfCat(FilterCategory.AudioCompressorCategory);
+            int iTotalACompressionDevice = ACompressionList.Count();
             for (int iTmp = 0; iTmp < iTotalACompressionDevice; iTmp++)
             {
-                if (ACompeessonList[iTmp].Name.ToLower() == "pcm")
+                if (ACompressionList[iTmp].Name.ToLower() == "pcm")
                 {
                     this.AudioCompression = iTmp;
                 }
-                this.AudioCompressionList.Add(ACompeessonList[iTmp]);
+                this.AudioCompressionList.Add(ACompressionList[iTmp]);
             }
 
             VideoFrameSizeList.Clear();
@@ -529,7 +529,7 @@ namespace Alleza.Net.VideoCapture
                         IPin pVFCOut = null;
                         pVFCIn = DsFindPin.ByDirection(VideoCompressionFilter, PinDirection.Input, 0);
                         videoIpin = DsFindPin.ByDirection(pMux, PinDirection.Input, 0);
-                        bool bHaveCompessionDevice = true;
+                        bool bHaveCompressionDevice = true;
                         try
                         {
                             hr = _graphBuilder.Connect(pSmartTee2Out0, pVFCIn);
@@ -537,13 +537,13 @@ namespace Alleza.Net.VideoCapture
                         }
                         catch
                         {
-                            bHaveCompessionDevice = false;
+                            bHaveCompressionDevice = false;
                         }
 
                         pVFCOut = DsFindPin.ByDirection(VideoCompressionFilter, PinDirection.Output, 0);
                         IPin pMuxIpVid = null;
                         pMuxIpVid = DsFindPin.ByDirection(pMux, PinDirection.Input, 0);
-                        if (bHaveCompessionDevice == true)
+                        if (bHaveCompressionDevice == true)
                         {
                             hr = _graphBuilder.Connect(pVFCOut, pMuxIpVid);
                         }
@@ -584,7 +584,7 @@ namespace Alleza.Net.VideoCapture
                         pACFOut = DsFindPin.ByDirection(AudioCompressionFilter, PinDirection.Output, 0);
                         audioIpin = DsFindPin.ByDirection(pMux, PinDirection.Input, 1);
 
-                        bool bHaveCompessionDevice = true;
+                        bool bHaveCompressionDevice = true;
                         try
                         {
                             hr = _graphBuilder.Connect(pAudioOut, pACFIn);
@@ -592,10 +592,10 @@ namespace Alleza.Net.VideoCapture
                         }
                         catch
                         {
-                            bHaveCompessionDevice = false;
+                            bHaveCompressionDevice = false;
                             hr = _graphBuilder.Connect(pAudioOut, audioIpin);
                         }
-                        if (bHaveCompessionDevice == true)
+                        if (bHaveCompressionDevice == true)
                         {
                             hr = _graphBuilder.Connect(pACFOut, audioIpin);
                         }
@@ -733,10 +733,10 @@ namespace Alleza.Net.VideoCapture
                 throw new NotSupportedException("Unknown Grabber Media Format");
             }
             // Grab the size info
-            VideoInfoHeader videInfoHeader = (VideoInfoHeader)Marshal.PtrToStructure(media.formatPtr, typeof(VideoInfoHeader));
-            SampleWidth = videInfoHeader.BmiHeader.Width;
-            SampleHeight = videInfoHeader.BmiHeader.Height;
-            SampleStride = _iVideoWidth * (videInfoHeader.BmiHeader.BitCount/ 8);
+            VideoInfoHeader videoInfoHeader = (VideoInfoHeader)Marshal.PtrToStructure(media.formatPtr, typeof(VideoInfoHeader));
+            SampleWidth = videoInfoHeader.BmiHeader.Width;
+            SampleHeight = videoInfoHeader.BmiHeader.Height;
+            SampleStride = _iVideoWidth * (videoInfoHeader.BmiHeader.BitCount/ 8);
             DsUtils.FreeAMMediaType(media);
             media = null;
         }
