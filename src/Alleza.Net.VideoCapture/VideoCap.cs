@@ -111,7 +111,7 @@ namespace Alleza.Net.VideoCapture
         /// <summary>
         /// Capture file format (AVI or WMV or Preview only).
         /// </summary>
-        private enum CaptureType2
+        private enum CaptureFormat
         {
             /// <summary>
             /// Capture to AVI file.
@@ -187,7 +187,7 @@ namespace Alleza.Net.VideoCapture
         private int _iAudioCompressionTypeIndex = 0;
         private int _iVideoDeviceTypeIndex = 0;
         private int _iAudioDeviceTypeIndex = 0;
-        private CaptureType2 _CaptureType;
+        private CaptureFormat _CaptureType;
         private int _iAVIVideoFrameRate = 0;
         private int _iAVIVideoWidth = 0;
         private int _iAVIVideoHeight = 0;
@@ -252,11 +252,11 @@ namespace Alleza.Net.VideoCapture
             set
             {
                 if (value == 0)
-                    _CaptureType = CaptureType2.Avi;
+                    _CaptureType = CaptureFormat.Avi;
                 else if (value == 1)
-                    _CaptureType = CaptureType2.Wmv;
+                    _CaptureType = CaptureFormat.Wmv;
                 else if (value == 2)
-                    _CaptureType = CaptureType2.Preview;
+                    _CaptureType = CaptureFormat.Preview;
             }
         }
         /// <summary>
@@ -463,7 +463,7 @@ namespace Alleza.Net.VideoCapture
 
                 pSmartTee2Out0 = DsFindPin.ByDirection(_pSmartTee2, PinDirection.Output, 0);
 
-                SetConfigParms2(pPin, _iAVIVideoWidth, _iAVIVideoHeight, 24);
+                SetPinConfigParms(pPin, _iAVIVideoWidth, _iAVIVideoHeight, 24);
 
                 if (pPin != null)
                 {
@@ -482,7 +482,7 @@ namespace Alleza.Net.VideoCapture
 
             pSmartTeeCapture = DsFindPin.ByName(_pSmartTee, "Capture");
             pSmartTeePreview = DsFindPin.ByName(_pSmartTee, "Preview");
-            if (this._CaptureType == CaptureType2.Wmv)
+            if (this._CaptureType == CaptureFormat.Wmv)
             {
                 asfWriter = ConfigAsf(_captureGraphBuilder, _strCapFileName);
 
@@ -503,7 +503,7 @@ namespace Alleza.Net.VideoCapture
             IPin audioIpin = null;
             IPin videoIpin = null;
             IFileSinkFilter pFileWriter = null;
-            if (this._CaptureType == CaptureType2.Avi)
+            if (this._CaptureType == CaptureFormat.Avi)
             {
                 if ((this.UseVideoCompression == false) && (this.UseAudioCompression == false))
                 {
@@ -1161,16 +1161,16 @@ namespace Alleza.Net.VideoCapture
         }
 
         /// <summary>
-        /// #2 Set capture format to video capture device
+        /// Set capture format to video capture device pin
         /// </summary>
-        /// <param name="pStill">Capture filter Pins.</param>
-        private void SetConfigParms2(IPin pStill, int iWidth, int iHeight, short iBPP)
+        /// <param name="pPin">Capture filter Pins.</param>
+        private void SetPinConfigParms(IPin pPin, int iWidth, int iHeight, short iBPP)
         {
             int hr;
             AMMediaType media;
             VideoInfoHeader v;
 
-            IAMStreamConfig videoStreamConfig = pStill as IAMStreamConfig;
+            IAMStreamConfig videoStreamConfig = pPin as IAMStreamConfig;
 
             hr = videoStreamConfig.GetFormat(out media);
             DsError.ThrowExceptionForHR(hr);
