@@ -773,8 +773,6 @@ namespace Alleza.Net.VideoCapture
         /// <param name="m">Windows message structure</param>
         protected override void WndProc(ref Message m)
         {
-            int iMsg = m.Msg;
-
             base.WndProc(ref m);
         }
         /// <summary>
@@ -863,14 +861,7 @@ namespace Alleza.Net.VideoCapture
             {
                 Marshal.ReleaseComObject(m_VidControl); m_VidControl = null;
             }
-            if (this.currentState == PlayState.Stopped)
-            {
-                ;
-            }
-            else
-            {
-                currentState = PlayState.Stopped;
-            }
+            currentState = PlayState.Stopped;
             if (this.rot != null)
             {
                 this.rot.Dispose();
@@ -1287,12 +1278,6 @@ namespace Alleza.Net.VideoCapture
 	        // Let the callback know to send one buffer
 
 	        IntPtr pBuffer = IntPtr.Zero;
-
-	        if (pBuffer != IntPtr.Zero)
-	        {
-		        Marshal.FreeCoTaskMem(pBuffer);
-		        pBuffer = IntPtr.Zero;
-	        }
             if ((currentState == PlayState.Paused) || (currentState == PlayState.Stopped))
             {
                 return null;
